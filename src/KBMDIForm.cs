@@ -48,7 +48,7 @@ namespace KBAdvancedCtrlTab
                         pic.Image = SaveBitmap(frm);
                         pic.SizeMode = PictureBoxSizeMode.Zoom;
                         picRow++;
-                        if (frm.Focused)
+                        if (frm.ContainsFocus)
                         {
                             pic.BorderStyle = BorderStyle.Fixed3D;
                             // The picture was just added, so Count - 1 is its index, matching this
@@ -222,6 +222,7 @@ namespace KBAdvancedCtrlTab
             // 
             this.ClientSize = new System.Drawing.Size(856, 476);
             this.IsMdiContainer = true;
+            this.KeyPreview = true;
             this.Name = "KBMDIForm";
             this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.KBMDIForm_KeyUp);
             this.ResumeLayout(false);
