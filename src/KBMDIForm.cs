@@ -16,6 +16,13 @@ namespace KBAdvancedCtrlTab
                 // turn builds it; later turns only move the selection.
                 if (!this.Contains(pnlAdvancedCtrlTab))
                 {
+                    // The last overlay's thumbnails and their snapshots are released before the
+                    // new ones are made.
+                    for (int i = pnlAdvancedCtrlTab.Controls.Count - 1; i >= 0; i--)
+                    {
+                        (pnlAdvancedCtrlTab.Controls[i] as PictureBox).Image.Dispose();
+                        pnlAdvancedCtrlTab.Controls[i].Dispose();
+                    }
                     pnlAdvancedCtrlTab.Controls.Clear();
                     pnlAdvancedCtrlTab.Location = new Point((this.Width/2) - pnlAdvancedCtrlTab.Width/2,
                                                             (this.Height/2) - pnlAdvancedCtrlTab.Height/2);
@@ -58,11 +65,12 @@ namespace KBAdvancedCtrlTab
                         }
                     }
                     // When no child holds focus, the first thumbnail becomes the selection so
-                    // KeyUp always has a valid index.
+                    // KeyUp always has a valid index, and its title stands in the caption.
                     if (intFocusedPicID == -1)
                     {
                         intFocusedPicID = 0;
                         (pnlAdvancedCtrlTab.Controls[0] as PictureBox).BorderStyle = BorderStyle.Fixed3D;
+                        lblSelectedChildCaption.Text = MdiChildren[0].Text;
                     }
                     this.Controls.Add(pnlAdvancedCtrlTab);
                     this.Controls.Add(lblSelectedChildCaption);

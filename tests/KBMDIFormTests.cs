@@ -94,6 +94,10 @@ namespace KBAdvancedCtrlTab.Tests
         {
             Run(form =>
             {
+                TextBox box = new TextBox();
+                form.MdiChildren[3].Controls.Add(box);
+                box.Focus();
+                WaitFor(() => box.Focused);
                 Xdotool("keydown ctrl click 4");
                 WaitFor(() => Overlay(form) != null);
 
@@ -113,6 +117,16 @@ namespace KBAdvancedCtrlTab.Tests
                 Assert.Equal(new Rectangle(panel.Left, panel.Top - 50, 430, 50), caption.Bounds);
                 Assert.Equal(3, SelectedThumbnail(form));
                 Assert.Equal("Child 4", caption.Text);
+
+                // With the focus on the MDI area no child holds it: the first child is selected.
+                Xdotool("keyup ctrl");
+                WaitFor(() => Overlay(form) == null);
+                MdiArea(form).Focus();
+                WaitFor(() => MdiArea(form).Focused);
+                Xdotool("keydown ctrl click 4");
+                WaitFor(() => Overlay(form) != null);
+                Assert.Equal(0, SelectedThumbnail(form));
+                Assert.Equal("Child 1", Caption(form).Text);
             });
         }
 
