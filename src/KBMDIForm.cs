@@ -32,29 +32,27 @@ namespace KBAdvancedCtrlTab
                     pnlAdvancedCtrlTab.BorderStyle = BorderStyle.Fixed3D;
                     pnlAdvancedCtrlTab.AutoScroll = true;
 
-                    int picRow = 0;
                     int picCol = 0;
+                    int picRow = 0;
                     PictureBox pic;
                     foreach (Form frm in MdiChildren)
                     {
-                        // Despite the names, picRow counts columns within a row and picCol counts
-                        // rows; after intPreviewPicCountInRow thumbnails the layout wraps to a new
-                        // line.
-                        if (picRow == intPreviewPicCountInRow)
+                        // After intPreviewPicCountInRow thumbnails the layout wraps to a new row.
+                        if (picCol == intPreviewPicCountInRow)
                         {
-                            picRow = 0;
-                            picCol++;
+                            picCol = 0;
+                            picRow++;
                         }
                         pic = new PictureBox();
                         // With a 95x72 thumbnail, the third item on the second line sits at (20 +
                         // 2*100, 20 + 1*82) = (220, 102).
-                        pic.Location = new Point(20 + (picRow)*(sizeAdvCtrlTabPic.Width + 5),
-                                                 20 + (picCol)*(sizeAdvCtrlTabPic.Height + 10));
+                        pic.Location = new Point(20 + (picCol)*(sizeAdvCtrlTabPic.Width + 5),
+                                                 20 + (picRow)*(sizeAdvCtrlTabPic.Height + 10));
                         pic.Size = sizeAdvCtrlTabPic;
                         pnlAdvancedCtrlTab.Controls.Add(pic);
                         pic.Image = SaveBitmap(frm);
                         pic.SizeMode = PictureBoxSizeMode.Zoom;
-                        picRow++;
+                        picCol++;
                         if (frm.ContainsFocus)
                         {
                             pic.BorderStyle = BorderStyle.Fixed3D;
