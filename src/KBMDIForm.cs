@@ -166,10 +166,9 @@ namespace KBAdvancedCtrlTab
                 lblSelectedChildCaption.AutoSize = false;
                 lblSelectedChildCaption.TextAlign = ContentAlignment.MiddleCenter;
 
-                Size size = SystemInformation.PrimaryMonitorSize;
                 // Panel size and thumbnails per line follow the primary monitor width; any width
                 // not listed keeps the field defaults of 330x240 with 3 per line.
-                switch (size.Width)
+                switch (SystemInformation.PrimaryMonitorSize.Width)
                 {
                     case 800:
                         sizeAdvCtrlTabPanel = new Size(330, 240);
